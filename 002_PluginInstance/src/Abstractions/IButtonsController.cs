@@ -1,0 +1,14 @@
+using Resto.Front.Api;
+using Resto.Front.Api.UI;
+using System;
+
+namespace PluginInstance.Abstractions
+{
+    internal interface IButtonsController : IDisposable
+    {
+        /// <summary>
+        /// The tuple shape matches the callback that AddButtonToPluginsMenu expects.
+        /// </summary>
+        void ShowPlguinSettings((IViewManager viewManager, IReceiptPrinter receiptPrinter) tuple);
+    }
+}
