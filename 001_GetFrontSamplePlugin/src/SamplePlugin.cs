@@ -5,7 +5,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using Resto.Front.Api;
 using Resto.Front.Api.Attributes;
-using Resto.Front.Api.Attributes.JetBrains;
 using Get.Front.SamplePlugin.Abstractions;
 using Get.Front.SamplePlugin.Helpers;
 using Resto.Front.Api.UI;

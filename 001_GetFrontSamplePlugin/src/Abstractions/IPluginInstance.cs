@@ -1,4 +1,3 @@
-using Data.Exceptions;
 using System;
 
 namespace Get.Front.SamplePlugin.Abstractions

@@ -1,3 +1,5 @@
+using Get.Front.SamplePlugin.Abstractions;
+using Get.Front.SamplePlugin.Services;
 using Microsoft.Extensions.DependencyInjection;
 using PluginInstance.Abstractions;
 using PluginInstance.Services;
@@ -22,7 +24,7 @@ namespace PluginInstance.Helpers
         public static void Initialize()
         {
             var services = new ServiceCollection();
-            services.AddSingleton<IPluginLogger, LoggingService>();
+            services.AddSingleton<IPluginLogger, IikoSdkPluginLoggingService>();
             services.AddSingleton<IButtonsController, ButtonsService>();
 
             // Singletons are built lazily, on first resolution, not here.

@@ -35,21 +35,32 @@ namespace Get.Front.SamplePlugin.Services.Updaters
         private Version _updaterVersion;
 
         private readonly List<IDisposable> _subscriptions = new List<IDisposable>();
-        private readonly Timer _checkUpdateTimer = new Timer(UpdateTimerEvent, "CheckSettings", SettingsHelper.UpdatePeriodTime, SettingsHelper.UpdatePeriodTime);
-        private Timer _inTimeUpdateTimer = new Timer(UpdateTimerEvent, "InTime", TimeSpan.FromMinutes(1), TimeSpan.FromMinutes(1));
+        private readonly Timer _checkUpdateTimer;
+        private Timer _inTimeUpdateTimer;
 
         public RepositoryAutoUpdateService(IPluginLogger logger,
                                            IConsoleAppHandler consoleHandler)
         {
             _logger = logger;
             _consoleHandler = consoleHandler;
+            if (!IsAutoUpdate) return;
+            _checkUpdateTimer = new Timer(UpdateTimerEvent, "CheckSettings", SettingsHelper.UpdatePeriodTime, SettingsHelper.UpdatePeriodTime);
+            _inTimeUpdateTimer = new Timer(UpdateTimerEvent, "InTime", TimeSpan.FromMinutes(1), TimeSpan.FromMinutes(1));
         }
+
+        /// <summary>
+        /// Automatic updates: the timers and the cafe-session trigger
+        /// </summary>
+        protected virtual bool IsAutoUpdate => true;
 
         public async Task<bool> TryInit()
         {
-            _subscriptions.Add(PluginContext.Notifications.CafeSessionClosing.Subscribe(CafeSessionClosing));
-            _subscriptions.Add(_checkUpdateTimer);
-            _subscriptions.Add(_inTimeUpdateTimer);
+            if (IsAutoUpdate)
+            {
+                _subscriptions.Add(PluginContext.Notifications.CafeSessionClosing.Subscribe(CafeSessionClosing));
+                _subscriptions.Add(_checkUpdateTimer);
+                _subscriptions.Add(_inTimeUpdateTimer);
+            }
 
             using var externalServiceClient = DependencyInjectionHelper.GetScopedService<IExternalServiceClient>();
 

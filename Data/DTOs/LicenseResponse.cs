@@ -1,0 +1,10 @@
+namespace Data.DTOs
+{
+	/// <summary>
+	/// Ответ сервиса лицензий
+	/// </summary>
+	public class LicenseResponse
+	{
+		public LicenseResponseData Data { get; set; }
+	}
+}

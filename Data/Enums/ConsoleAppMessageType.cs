@@ -1,0 +1,11 @@
+namespace Data.Enums
+{
+	/// <summary>
+	/// Направление сообщения: In - в консольную утилиту, Out - ответ утилиты
+	/// </summary>
+	public enum ConsoleAppMessageType
+	{
+		In,
+		Out
+	}
+}

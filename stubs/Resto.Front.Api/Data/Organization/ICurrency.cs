@@ -1,0 +1,8 @@
+// Stand-in for the iikoFront plugin API (Resto.Front.Api), which no registry serves: only the members this project calls.
+namespace Resto.Front.Api.Data.Organization
+{
+    public interface ICurrency
+    {
+        string ShortName { get; }
+    }
+}

@@ -1,0 +1,10 @@
+// Stand-in for the iikoFront plugin API (Resto.Front.Api), which no registry serves: only the members this project calls.
+namespace Resto.Front.Api.UI
+{
+    public interface IViewManager
+    {
+        void ShowOkPopup(string title, string message);
+
+        void ShowErrorPopup(string message);
+    }
+}
