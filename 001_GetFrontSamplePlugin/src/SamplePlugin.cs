@@ -50,11 +50,11 @@ namespace Get.Front.SamplePlugin
                     PluginContext.Operations.AddButtonToPluginsMenu(SettingsHelper.MainPluginName + ": " + Resource.UpdateSettings, UpdateSettings)
                 };
 
+                // Settings must be read before the DI setup, the helper call and service lookups
+                // below, which use them.
+                SettingsHelper.CheckAndOverrideSettings();
                 //Setup settings
                 DependencyInjectionHelper.Initialize();
-                // Settings must be read before the helper call and service lookups below, which
-                // use them.
-                SettingsHelper.CheckAndOverrideSettings();
 
                 //Updating Iiko db properties
                 IikoHelper.SetProps().Wait();

@@ -268,36 +268,39 @@ namespace Get.Front.SamplePlugin.Helpers
 				}
 
 				using (FileStream fs = new FileStream(_cashServerLogFullName, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
-				using (StreamReader sr = new StreamReader(fs, Encoding.UTF8))
 				{
 					string currentLine = null;
-					string lastLine = null;
 
 					// Scans the log backwards one byte at a time so the newest matching entries
 					// are found without reading the whole file.
 					fs.Seek(0, SeekOrigin.End);
 					long position = fs.Length;
+					long lineEnd = fs.Length;
 					while (position > 0)
 					{
 						// двигаемся по файлу назад в поисках перехода на новую строку
 						fs.Seek(--position, SeekOrigin.Begin);
 
-						if (fs.ReadByte() == '\n')
+						bool isNewLine = fs.ReadByte() == '\n';
+						if (isNewLine || position == 0)
 						{
-							var hwidRegex = new Regex(@"[$]\d+[.]\d+[$](\w{40})");
-							// The reader is never positioned at the newline just found, so the
-							// line being tested may not be the one that ended there; a match is
-							// still taken from any line it reads.
-							var hwidMatch = string.IsNullOrEmpty(currentLine) && string.IsNullOrWhiteSpace(currentLine) ? null : hwidRegex.Match(currentLine);
-							// Only the first match is kept; because the regex has no leading
-							// anchor, Value holds the whole "$n.n$" prefix along with the 40 word
-							// characters.
-							_hwid = hwidMatch != null && hwidMatch.Success && string.IsNullOrEmpty(_hwid) ? hwidMatch.Value : _hwid;
+							// The line tested is the one that starts after the newline just found
+							// (or the first line of the file), newest first.
+							long lineStart = isNewLine ? position + 1 : 0;
+							byte[] lineBytes = new byte[lineEnd - lineStart];
+							fs.Seek(lineStart, SeekOrigin.Begin);
+							fs.Read(lineBytes, 0, lineBytes.Length);
+							currentLine = Encoding.UTF8.GetString(lineBytes);
+							lineEnd = position;
 
-							var processIdRegex = new Regex(@"ParentProcessId=\d{1,5}");
+							var hwidRegex = new Regex(@"[$]\d+[.]\d+[$](\w{40})");
+							var hwidMatch = string.IsNullOrEmpty(currentLine) && string.IsNullOrWhiteSpace(currentLine) ? null : hwidRegex.Match(currentLine);
+							// Only the first match is kept: the 40-character hwid captured by the
+							// group, without the "$n.n$" prefix.
+							_hwid = hwidMatch != null && hwidMatch.Success && string.IsNullOrEmpty(_hwid) ? hwidMatch.Groups[1].Value : _hwid;
+
+							var processIdRegex = new Regex(@"ParentProcessId=\d+");
 							var processIdMatch = string.IsNullOrEmpty(currentLine) && string.IsNullOrWhiteSpace(currentLine) ? null : processIdRegex.Match(currentLine);
-							// Up to five digits are accepted, so ids above 99999 are truncated to
-							// their first five digits.
 							_frontProcessId = processIdMatch != null && processIdMatch.Success && _frontProcessId == 0 ? int.Parse(processIdMatch.Value.Replace("ParentProcessId=", string.Empty)) : _frontProcessId;
 
 							// Stops as soon as both values are found; otherwise it runs to the
@@ -306,14 +309,6 @@ namespace Get.Front.SamplePlugin.Helpers
 							{
 								break;
 							}
-
-							currentLine = lastLine;
-							lastLine = sr.ReadLine();
-						}
-						else if (position == 0)
-						{
-							currentLine = lastLine;
-							lastLine = sr.ReadLine();
 						}
 					}
 
@@ -471,9 +466,9 @@ namespace Get.Front.SamplePlugin.Helpers
 			{
 				var doc = new HtmlDocument();
 				doc.LoadHtml(html);
-				// SelectNodes returns null when there are no matches, so the call throws before
-				// the ?? fallback is reached; either way the catch returns an empty string.
-				return (doc.DocumentNode.SelectNodes("//h1").FirstOrDefault()
+				// SelectNodes returns null when there are no matches, and the ?? fallback then
+				// reports the missing tag; either way the catch returns an empty string.
+				return (doc.DocumentNode.SelectNodes("//h1")?.FirstOrDefault()
 					?? throw new Exception("Not a single node with the “h1” tag in the html.")
 					).InnerText;
 			}

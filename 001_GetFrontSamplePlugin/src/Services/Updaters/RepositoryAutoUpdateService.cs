@@ -23,8 +23,7 @@ namespace Get.Front.SamplePlugin.Services.Updaters
 {
     internal class RepositoryAutoUpdateService : IUpdateService
     {
-        // Placeholder: set to the plugin's license id.
-        private const int PluginLicenseId = 0;
+        private const int PluginLicenseId = SettingsHelper.LicenseId;
 
         private static IPluginLogger _logger;
         private readonly IConsoleAppHandler _consoleHandler;
@@ -197,7 +196,7 @@ namespace Get.Front.SamplePlugin.Services.Updaters
                             PluginPathUrl = SettingsHelper.PluginPathUrl,
                             SupportedSdkVersions = IikoHelper.SupportedSdkVersion.ToList(),
                             TerminalId = SettingsHelper.UseTerminalId ? SettingsHelper.TerminalId : null,
-                            Tag = [],
+                            Tag = SettingsHelper.Tag,
                             UseTerminalId = SettingsHelper.UseTerminalId
                         };
 

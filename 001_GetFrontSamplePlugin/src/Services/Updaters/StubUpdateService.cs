@@ -9,17 +9,13 @@ namespace Get.Front.SamplePlugin.Services.Updaters
 {
     internal class StubUpdateService : IUpdateService
     {
-        // Placeholder: set to the plugin's license id.
-        private const int PluginLicenseId = 0;
+        private const int PluginLicenseId = SettingsHelper.LicenseId;
 
         private static IPluginLogger _logger;
-        private readonly IPluginInstanceHandler _pluginInstanceHandler;
 
-        public StubUpdateService(IPluginLogger logger,
-                                 IPluginInstanceHandler pluginInstanceHandler)
+        public StubUpdateService(IPluginLogger logger)
         {
             _logger = logger;
-            _pluginInstanceHandler = pluginInstanceHandler;
         }
 
         public async Task<bool> TryInit()
@@ -74,7 +70,7 @@ namespace Get.Front.SamplePlugin.Services.Updaters
                 IikoHelper.CurrentSdkVersion,
                 SettingsHelper.MainPluginVersion.ToString(),
                 null,
-                _pluginInstanceHandler?.InstanceVersion?.ToString())
+                SamplePlugin.InstancePluginVersion?.ToString())
                .AddAdditionalInfo(SettingsHelper.AdditionalInfo)
                .AddUsersAssotiations(SettingsHelper.UsersAssotiations);
 
