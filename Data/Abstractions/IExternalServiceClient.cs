@@ -17,7 +17,7 @@ namespace Data.Abstractions
 		Task<T> GetJson<T>(string url, string localFileFullName);
 
 		/// <summary>
-		/// Загрузка архива "{url}/{fileName}" в downloadPath и распаковка в extractPath с перезаписью
+		/// Загрузка архива "{url}/{fileName}" в downloadPath и распаковка в extractPath с перезаписью (без распаковки, если extractPath - null)
 		/// </summary>
 		/// <returns>True - архив загружен и распакован</returns>
 		Task<bool> TryGetZipFile(string url, string fileName, string downloadPath, string extractPath);

@@ -61,9 +61,13 @@ namespace Data.ExternalServiceClients
 					File.WriteAllBytes(zipFileName, await response.Content.ReadAsByteArrayAsync());
 				}
 
-				Directory.CreateDirectory(extractPath);
-				ZipFileHalper.ExtractToDirectory(zipFileName, extractPath, true);
-				_logger.Info($"'{fileName}' downloaded and extracted to '{extractPath}'");
+				if (extractPath != null)
+				{
+					Directory.CreateDirectory(extractPath);
+					ZipFileHalper.ExtractToDirectory(zipFileName, extractPath, true);
+				}
+
+				_logger.Info($"'{fileName}' downloaded to '{downloadPath}'{(extractPath != null ? $" and extracted to '{extractPath}'" : "")}");
 				return true;
 			}
 			catch (Exception e)

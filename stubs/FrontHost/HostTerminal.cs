@@ -1,0 +1,13 @@
+// Stand-in for iikoFront, the host program of the plugin: it does the host's part and no more.
+using Resto.Front.Api.Data.Organization;
+using System;
+
+namespace FrontHost
+{
+    public class HostTerminal : ITerminal
+    {
+        public Guid Id { get; set; }
+
+        public string Name { get; set; }
+    }
+}
