@@ -11,7 +11,7 @@ namespace Tests
     /// <summary>
     /// Serves a folder on 127.0.0.1 over GET; a POST gets <see cref="PostStatus"/> and <see cref="PostBody"/>, and its body is kept.
     /// </summary>
-    internal sealed class LoopbackServer : IDisposable
+    public sealed class LoopbackServer : IDisposable
     {
         private readonly HttpListener _listener = new HttpListener();
 
