@@ -35,7 +35,7 @@ namespace Tests
             PluginLogFile = Path.Combine(Front, "CashServer", "Logs", $"plugin-{pluginFolder}.log");
 
             var settingsFile = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "settings.json");
-            File.WriteAllText(settingsFile, $@"{{ ""updaterType"": ""Repository"", ""localPath"": ""{LocalPath}"", ""partnersUrl"": ""{Vendor.Url}/service.html"",
+            File.WriteAllText(settingsFile, $@"{{ ""updaterType"": ""Repository"", ""localPath"": ""{LocalPath}"", ""partnersUrl"": ""{Vendor.Url}/service.html"", ""rulesUrl"": ""{Vendor.Url}/rules.json"",
                 ""pluginPathUrl"": ""{Vendor.Url}"", ""updaterPathUrl"": ""{Vendor.Url}"", ""checkLicenseUrl"": ""{Vendor.Url}/license"" }}");
             SettingsHelper.CheckAndOverrideSettings();
             File.Delete(settingsFile);

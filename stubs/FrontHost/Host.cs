@@ -20,7 +20,7 @@ namespace FrontHost
         private readonly TextWriter _output;
         private readonly BlockingCollection<Action> _calls = new BlockingCollection<Action>();
         private readonly List<IFrontPlugin> _plugins = new List<IFrontPlugin>();
-        private string _shutdownReason;
+        private volatile string _shutdownReason;
 
         public Host(string front, string pluginFolder, TextWriter output)
         {
