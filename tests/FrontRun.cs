@@ -119,9 +119,16 @@ namespace Tests
         public void Press(string caption)
         {
             WaitFor(". " + caption);
-            var number = Regex.Matches(Output, @"^  (\d+)\. (.*)$", RegexOptions.Multiline).Cast<Match>()
-                .Last(x => x.Groups[2].Value == caption).Groups[1].Value;
-            Send(number);
+            Send(MenuNumber(Output, caption).ToString());
+        }
+
+        /// <summary>
+        /// The number of the button of that caption in the menu last printed to the output.
+        /// </summary>
+        public static int MenuNumber(string output, string caption)
+        {
+            return int.Parse(Regex.Matches(output, @"^  (\d+)\. (.*?)\r?$", RegexOptions.Multiline).Cast<Match>()
+                .Last(x => x.Groups[2].Value == caption).Groups[1].Value);
         }
 
         public void Dispose()

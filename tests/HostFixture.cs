@@ -2,8 +2,6 @@ using FrontHost;
 using Get.Front.SamplePlugin.Helpers;
 using System;
 using System.IO;
-using System.Linq;
-using System.Text.RegularExpressions;
 using Xunit;
 
 namespace Tests
@@ -63,9 +61,7 @@ namespace Tests
         public void Press(string caption)
         {
             Host.Operations.PrintMenu();
-            var number = Regex.Matches(Output, @"^  (\d+)\. (.*?)\r?$", RegexOptions.Multiline).Cast<Match>()
-                .Last(x => x.Groups[2].Value == caption).Groups[1].Value;
-            Assert.True(Host.Operations.PressButton(int.Parse(number)));
+            Assert.True(Host.Operations.PressButton(FrontRun.MenuNumber(Output, caption)));
         }
 
         public void Dispose() => Vendor.Dispose();
