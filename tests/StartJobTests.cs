@@ -87,7 +87,7 @@ namespace Tests
 
             File.WriteAllText(run.SettingsFile, File.ReadAllText(run.SettingsFile).Replace("/license", "/license2"));
             run.Press("SamplePlugin: Обновить настройки");
-            run.WaitFor("[popup] Перезапуск: Успешно");
+            run.WaitFor("[popup] Обновить настройки: Успешно");
             run.Press("SamplePlugin: Проверить обновления");
             run.WaitFor("[vendor] POST /license2 403");
 
@@ -95,7 +95,7 @@ namespace Tests
             run.Press("SamplePlugin: Обновить настройки");
             run.WaitFor("[menu]", 4);
             Assert.Contains("JsonSerializationException", run.PluginLog);
-            Assert.Single(Regex.Matches(run.Output, @"\[popup\] Перезапуск"));
+            Assert.Single(Regex.Matches(run.Output, @"\[popup\] Обновить настройки"));
         }
 
         [Fact]

@@ -114,7 +114,7 @@ namespace Get.Front.SamplePlugin
             try
             {
                 SettingsHelper.CheckAndOverrideSettings();
-                tuple.Item1.ShowOkPopup(Resource.Restart, Resource.Success);
+                tuple.Item1.ShowOkPopup(Resource.UpdateSettings, Resource.Success);
             }
             catch (Exception e)
             {
