@@ -9,8 +9,10 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Threading;
 using System.Windows.Forms;
 using Xunit;
+using Timer = System.Windows.Forms.Timer;
 
 namespace Tests
 {
@@ -142,20 +144,31 @@ namespace Tests
             Assert.Contains("[notification] SamplePlugin: Плагин SamplePlugin обновлен до версии 2.0.0.0. Перезапустите iikoFront.", _host.Output);
         }
 
-        [Fact]
-        public void SettingsEditorSavesAChangeAndAPinTheHostRejectsIsReported()
+        /// <summary>
+        /// Once the settings editor shows, closes it with that.
+        /// </summary>
+        private static void OnEditorShown(Action<Form> close)
         {
-            new PluginInstance.PluginInstance().Init();
             var timer = new Timer { Interval = 200 };
             timer.Tick += (sender, e) =>
             {
                 var form = Application.OpenForms.Cast<Form>().FirstOrDefault();
                 if (form == null) return;
                 timer.Stop();
-                form.Controls.Find("Pin", true).Single().Text = "9999";
-                ((Button)form.Controls.Find("Save", true).Single()).PerformClick();
+                close(form);
             };
             timer.Start();
+        }
+
+        [Fact]
+        public void SettingsEditorSavesAChangeAndAPinTheHostRejectsIsReported()
+        {
+            new PluginInstance.PluginInstance().Init();
+            OnEditorShown(form =>
+            {
+                form.Controls.Find("Pin", true).Single().Text = "9999";
+                ((Button)form.Controls.Find("Save", true).Single()).PerformClick();
+            });
 
             _host.Press("PluginInstance: Настройки");
 
@@ -163,6 +176,37 @@ namespace Tests
             Assert.Contains(@"""Pin"": ""9999""", File.ReadAllText(config));
             Assert.Contains("Update parametr 'Pin': '1234' -> '9999'", _host.PluginLog);
             Assert.Contains("[error] PluginInstance: Некорректный пин-код.", _host.Output);
+        }
+
+        /// <summary>
+        /// On a plain STA thread, as the host's main thread: the closed editor must not leave its context there for the
+        /// update check's awaits while the button waits for them.
+        /// </summary>
+        [Fact]
+        public void CheckUpdatesAnswersOnTheHostThreadAfterTheSettingsEditorIsClosed()
+        {
+            Exception failure = null;
+            var thread = new Thread(() =>
+            {
+                try
+                {
+                    using var plugin = new SamplePlugin();
+                    new PluginInstance.PluginInstance().Init();
+                    OnEditorShown(form => ((Button)form.Controls.Find("Cancel", true).Single()).PerformClick());
+                    _host.Press("PluginInstance: Настройки");
+                    _host.Press("SamplePlugin: Проверить обновления");
+                }
+                catch (Exception e)
+                {
+                    failure = e;
+                }
+            }) { IsBackground = true };
+            thread.SetApartmentState(ApartmentState.STA);
+            thread.Start();
+
+            Assert.True(thread.Join(TimeSpan.FromSeconds(30)), "the host's thread hangs");
+            Assert.Null(failure);
+            Assert.Contains("[popup] Проверить обновления: Успешно", _host.Output);
         }
     }
 }

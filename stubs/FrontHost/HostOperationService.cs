@@ -9,6 +9,8 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reactive.Disposables;
+using System.Threading;
+using System.Windows.Forms;
 
 namespace FrontHost
 {
@@ -65,7 +67,13 @@ namespace FrontHost
                 callback = _menu[number - 1].Callback;
             }
 
+            var context = SynchronizationContext.Current;
             callback((new ConsoleViewManager(_output), new ConsoleReceiptPrinter()));
+            // A window the button showed installs the WinForms context on this thread: its closed windows are let go
+            // and the thread gets back the context it had, as a host whose UI runs on does.
+            if (SynchronizationContext.Current == context) return true;
+            Application.DoEvents();
+            SynchronizationContext.SetSynchronizationContext(context);
             return true;
         }
 
