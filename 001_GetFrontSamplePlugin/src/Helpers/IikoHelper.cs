@@ -450,9 +450,8 @@ namespace Get.Front.SamplePlugin.Helpers
 					return;
 				}
 
-				// Lowercases the URL and removes every "resto" substring anywhere in it, not only
-				// a path suffix.
-				_iikoServerUrl = serverUrlElement.Value.ToLower().Replace("resto", string.Empty);
+				// Lowercases the URL and removes the "resto" path at its end only.
+				_iikoServerUrl = Regex.Replace(serverUrlElement.Value.ToLower(), "resto/?$", string.Empty);
 			}
 			catch (Exception e)
 			{

@@ -25,6 +25,7 @@ namespace Get.Front.SamplePlugin.Services
 
         private AggregateCatalog _catalog;
         private CompositionContainer _container;
+        private ResolveEventHandler _assemblyResolve;
 
         public MefPluginInstanceHandler(IPluginLogger logger, IUpdateService updateService)
         {
@@ -110,8 +111,8 @@ namespace Get.Front.SamplePlugin.Services
         private void LoadPlugin(KeyValuePair<string, Version> maxVersionAssembly)
         {
             // Dependencies of the add-on are resolved from the chosen instance folder; a name not
-            // found there returns null so other resolvers can try.
-            AppDomain.CurrentDomain.AssemblyResolve += (sender, args) =>
+            // found there returns null so other resolvers can try. The resolver is removed with this handler.
+            AppDomain.CurrentDomain.AssemblyResolve += _assemblyResolve = (sender, args) =>
             {
                 var assemblyName = new AssemblyName(args.Name);
                 var path = Path.Combine(InstancePath, assemblyName.Name + ".dll");
@@ -165,6 +166,7 @@ namespace Get.Front.SamplePlugin.Services
         public void Dispose()
         {
             _subscriptions?.ForEach(s => s?.Dispose());
+            AppDomain.CurrentDomain.AssemblyResolve -= _assemblyResolve;
         }
 
         public void UpdateConfig(string newConfig)

@@ -156,7 +156,7 @@ namespace Get.Front.SamplePlugin.Services.Updaters
 
         private void CafeSessionClosing((IReceiptPrinter receiptPrinter, IViewManager viewManager) tuple)
         {
-            if (!SettingsHelper.UpdateWhenCafeSassionClosed) return;
+            if (!SettingsHelper.UpdateWhenCafeSassionClosed || _cafeSessionCloseUpdateTimer is not null) return;
 
             _subscriptions.Add(_cafeSessionCloseUpdateTimer = new Timer(UpdateTimerEvent, "CafeSessionClosed", TimeSpan.FromSeconds(30), TimeSpan.FromSeconds(30)));
         }
@@ -298,6 +298,7 @@ namespace Get.Front.SamplePlugin.Services.Updaters
                 };
 
                 var successRequest = _consoleHandler.LaunchConsoleAppUpdater<ConsoleAppDataSuccesResponse>(ConsoleAppMethod.UpdateMainPluginFromSettings, request);
+                if (successRequest is null) return;
 
                 SettingsHelper.IsNeedUpdateMainPlugin = false;
 
