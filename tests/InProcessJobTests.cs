@@ -1,5 +1,6 @@
 using Data.DTOs;
 using Data.Enums;
+using Get.Component.PluginConfigManager;
 using Get.Front.SamplePlugin;
 using Get.Front.SamplePlugin.Abstractions;
 using Get.Front.SamplePlugin.Helpers;
@@ -176,6 +177,12 @@ namespace Tests
             Assert.Contains(@"""Pin"": ""9999""", File.ReadAllText(config));
             Assert.Contains("Update parametr 'Pin': '1234' -> '9999'", _host.PluginLog);
             Assert.Contains("[error] PluginInstance: Некорректный пин-код.", _host.Output);
+
+            // A message that comes without an exception, as the config manager's event allows, is still logged.
+            typeof(PluginInstance.PluginInstance).Assembly.GetType("PluginInstance.Handlers.ConfigHandler")
+                .GetMethod("OnLogMessagePrint", BindingFlags.NonPublic | BindingFlags.Static)
+                .Invoke(null, new object[] { null, (LogLevel.Error, "Config is read-only", (Exception)null) });
+            Assert.Contains("[ConfigHandler] - Config is read-only", _host.PluginLog);
         }
 
         /// <summary>

@@ -35,9 +35,6 @@ namespace PluginInstance
             AppDomain.CurrentDomain.UnhandledException += OnUnhandledException;
 
             PluginContext.Log.Info($"{FullName}_Init from path '{InstancePath}'.");
-            // The flag is set before config and DI setup, so it stays true even if either of them
-            // throws.
-            IsInitialized = true;
             // ConfigHandler must be initialized before the DI container, because building
             // ButtonsService opens settings that read ConfigHandler.ConfigManager.
             ConfigHandler.Initialize();
@@ -45,6 +42,9 @@ namespace PluginInstance
             // Resolving the controller here is what creates ButtonsService, whose constructor adds
             // the settings button to the plugins menu. Without this call, no button appears.
             var bsersvice = DependencyInjectionHelper.GetService<IButtonsController>();
+            _subscriptions.Add(bsersvice);
+            // Set last, so the flag stays false if config or DI setup throws.
+            IsInitialized = true;
         }
 
         /// <summary>
@@ -84,8 +84,9 @@ namespace PluginInstance
 
         public void Dispose()
         {
-            // Only the entries in _subscriptions are disposed. Nothing shown adds to the list.
+            // Disposing the buttons controller removes the settings button from the menu.
             _subscriptions.ForEach(s => s?.Dispose());
+            AppDomain.CurrentDomain.UnhandledException -= OnUnhandledException;
         }
     }
 }

@@ -48,7 +48,7 @@ namespace PluginInstance.Extensions
                 return;
             }
 
-            log.Error(ex.Message);
+            log.Error($"{ex?.Message}");
         }
 
         /// <summary>
@@ -61,7 +61,7 @@ namespace PluginInstance.Extensions
                 log.Error($"[{source}] - {message}");
             }
 
-            log.Error($"{(PluginSettingsHelper.FullLog ? $"[{source}] - {ex}" : $"[{source}] - {ex.Message}")}");
+            log.Error($"{(PluginSettingsHelper.FullLog ? $"[{source}] - {ex}" : $"[{source}] - {ex?.Message}")}");
         }
     }
 }
