@@ -63,7 +63,7 @@ namespace PluginInstance
         }
 
         /// <summary>
-        /// Unhadled exception catcher.
+        /// Unhandled exception catcher.
         /// </summary>
         public void OnUnhandledException(object sender, UnhandledExceptionEventArgs e)
         {

@@ -98,7 +98,7 @@ namespace Tests
             var handler = DependencyInjectionHelper.GetService<IConsoleAppHandler>();
             var logger = DependencyInjectionHelper.GetService<IPluginLogger>();
             void Process(ConsoleAppDataCheckUpdateResponse answer) => typeof(RepositoryAutoUpdateService)
-                .GetMethod("ProcessCheckUpdatesSuccesResult", BindingFlags.NonPublic | BindingFlags.Instance)
+                .GetMethod("ProcessCheckUpdatesSuccessResult", BindingFlags.NonPublic | BindingFlags.Instance)
                 .Invoke(new RepositoryAutoUpdateService(logger, handler), new object[] { answer });
             int ForceUpdateButtons()
             {

@@ -52,7 +52,7 @@ namespace Get.Front.SamplePlugin.Helpers
 		{
 			if (_serviceProvider == null)
 			{
-				throw new InvalidOperationException("DI container has not been initialized. Call DIContainer.Initialize before using it.");
+				throw new InvalidOperationException("DI container has not been initialized. Call DependencyInjectionHelper.Initialize before using it.");
 			}
 
 			// Returns null for an unregistered type instead of throwing.
@@ -63,7 +63,7 @@ namespace Get.Front.SamplePlugin.Helpers
 		{
 			if (_serviceProvider == null)
 			{
-				throw new InvalidOperationException("DI container has not been initialized. Call DIContainer.Initialize before using it.");
+				throw new InvalidOperationException("DI container has not been initialized. Call DependencyInjectionHelper.Initialize before using it.");
 			}
 			// The created scope is never disposed, so each call yields a fresh scoped instance
 			// that lives on.

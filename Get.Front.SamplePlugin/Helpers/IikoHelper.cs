@@ -360,16 +360,16 @@ namespace Get.Front.SamplePlugin.Helpers
 						string chunk = Encoding.UTF8.GetString(buffer, 0, (int)bytesToRead);
 						lines.Insert(0, chunk);
 
-						string stralles = lines.ToString();
+						string text = lines.ToString();
 						if (string.IsNullOrWhiteSpace(_currentSdkVersion))
 						{
-							Regex regexsdk = new Regex(@"Initialized as (V\d?\w+) plugin");
-							MatchCollection matchessdk = regexsdk.Matches(stralles);
-							if (matchessdk.Count > 0)
+							Regex sdkRegex = new Regex(@"Initialized as (V\d?\w+) plugin");
+							MatchCollection sdkMatches = sdkRegex.Matches(text);
+							if (sdkMatches.Count > 0)
 							{
 								// Takes the last match in the text read so far and lowercases it,
 								// e.g. "V8" becomes "v8".
-								_currentSdkVersion = matchessdk[matchessdk.Count - 1].Groups[1].Value.ToLower();
+								_currentSdkVersion = sdkMatches[sdkMatches.Count - 1].Groups[1].Value.ToLower();
 							}
 						}
 
@@ -479,10 +479,10 @@ namespace Get.Front.SamplePlugin.Helpers
 		}
 
 		/// <summary>
-		/// Обрезает путь, оставляя начало пути до конца папки в которой расположен "newFolder", не включая ее имя
+		/// Обрезает путь, оставляя начало пути до конца папки в которой расположен "folderName", не включая ее имя
 		/// </summary>
-		/// <param name="path">path - полный путь, включащий/не включающий в себя newFolder (Например:d:\iikoRMS\Front.Net\CashServer\Plugins\ для folderName= Plugins, или d:\iikoRMS\Front.Net\CashServer\ для folderName= Plugins)</param>
-		/// /// <param name="folderName">newFolder - папка до начала которой требуется обрезать и начиная с которой возвращаться</param>
+		/// <param name="path">path - полный путь, включащий/не включающий в себя folderName (Например:d:\iikoRMS\Front.Net\CashServer\Plugins\ для folderName= Plugins, или d:\iikoRMS\Front.Net\CashServer\ для folderName= Plugins)</param>
+		/// <param name="folderName">folderName - папка до начала которой требуется обрезать и начиная с которой возвращаться</param>
 		/// <returns></returns>
 		private static string TrimPath(string path, string folderName)
 		{

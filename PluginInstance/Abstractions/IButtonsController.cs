@@ -9,6 +9,6 @@ namespace PluginInstance.Abstractions
         /// <summary>
         /// The tuple shape matches the callback that AddButtonToPluginsMenu expects.
         /// </summary>
-        void ShowPlguinSettings((IViewManager viewManager, IReceiptPrinter receiptPrinter) tuple);
+        void ShowPluginSettings((IViewManager viewManager, IReceiptPrinter receiptPrinter) tuple);
     }
 }

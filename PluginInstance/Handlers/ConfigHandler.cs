@@ -24,8 +24,8 @@ namespace PluginInstance.Handlers
         /// <summary>
         /// Both switches default to the false option.
         /// </summary>
-        private static readonly ConfigParameter<ConfigOption> FullLog = new ConfigParameter<ConfigOption>(StaticData.FullLogParamName, PluginSettingsHelper.DefalutlChooserForBoolean.Last());
-        private static readonly ConfigParameter<ConfigOption> IsMainTerminal = new ConfigParameter<ConfigOption>(StaticData.MainTerminalParamName, PluginSettingsHelper.DefalutlChooserForBoolean.Last());
+        private static readonly ConfigParameter<ConfigOption> FullLog = new ConfigParameter<ConfigOption>(StaticData.FullLogParamName, PluginSettingsHelper.DefaultChooserForBoolean.Last());
+        private static readonly ConfigParameter<ConfigOption> IsMainTerminal = new ConfigParameter<ConfigOption>(StaticData.MainTerminalParamName, PluginSettingsHelper.DefaultChooserForBoolean.Last());
         private static readonly List<IBaseParameter> BaseParameters = new List<IBaseParameter>(3) { Pin, FullLog, IsMainTerminal };
         
         internal static void Initialize()

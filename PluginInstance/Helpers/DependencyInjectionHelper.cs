@@ -32,18 +32,18 @@ namespace PluginInstance.Helpers
         }
 
         /// <summary>
-        /// Gets a service of the specified type. Make sure to call DIContainer.Initialize before using this method.
+        /// Gets a service of the specified type. Make sure to call DependencyInjectionHelper.Initialize before using this method.
         /// </summary>
         /// <typeparam name="T">The type of service to retrieve.</typeparam>
         /// <returns>A service of the specified type.</returns>
         /// <exception cref="InvalidOperationException">
-        /// Thrown if the DI container has not been initialized. Make sure to call DIContainer.Initialize before using this method.
+        /// Thrown if the DI container has not been initialized. Make sure to call DependencyInjectionHelper.Initialize before using this method.
         /// </exception>
         public static T GetService<T>()
         {
             if (_serviceProvider == null)
             {
-                throw new InvalidOperationException("DI container has not been initialized. Call DIContainer.Initialize before using it.");
+                throw new InvalidOperationException("DI container has not been initialized. Call DependencyInjectionHelper.Initialize before using it.");
             }
 
             // This returns default(T) when T is not registered; it does not throw.
@@ -51,18 +51,18 @@ namespace PluginInstance.Helpers
         }
 
         /// <summary>
-        /// Generates a service of the specified type. Before generating such service, a scope is created. Make sure to call DIContainer.Initialize before using this method.
+        /// Generates a service of the specified type. Before generating such service, a scope is created. Make sure to call DependencyInjectionHelper.Initialize before using this method.
         /// </summary>
         /// <typeparam name="T">The type of service to generate.</typeparam>
         /// <returns>A service of the specified type.</returns>
         /// <exception cref="InvalidOperationException">
-        /// Thrown if the DI container has not been initialized. Make sure to call DIContainer.Initialize before using this method.
+        /// Thrown if the DI container has not been initialized. Make sure to call DependencyInjectionHelper.Initialize before using this method.
         /// </exception>
         public static T GetScopedService<T>()
         {
             if (_serviceProvider == null)
             {
-                throw new InvalidOperationException("DI container has not been initialized. Call DIContainer.Initialize before using it.");
+                throw new InvalidOperationException("DI container has not been initialized. Call DependencyInjectionHelper.Initialize before using it.");
             }
 
             // The created scope is never disposed, so every call leaves it open.

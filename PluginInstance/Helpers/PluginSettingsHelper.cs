@@ -9,13 +9,13 @@ namespace PluginInstance.Helpers
 {
     internal class PluginSettingsHelper
     {
-        private static List<ModifiedParameter> _modifiedParameters { get; set; } = new List<ModifiedParameter>();
+        private static List<ModifiedParameter> _modifiedParameters = new List<ModifiedParameter>();
 
         /// <summary>
         /// Each read builds a new list. The option value "0" means true and "1" means false; the
         /// Last() entry is the false option.
         /// </summary>
-        internal static List<ConfigOption> DefalutlChooserForBoolean => new List<ConfigOption>
+        internal static List<ConfigOption> DefaultChooserForBoolean => new List<ConfigOption>
         {
             new ConfigOption(true.ToString(),  "0"),
             new ConfigOption(false.ToString(), "1")

@@ -23,11 +23,11 @@ namespace PluginInstance.Services
         {
             var subscription = new CompositeDisposable();
             // Disposing _subs removes the menu button.
-            subscription.Add(PluginContext.Operations.AddButtonToPluginsMenu($"{StaticData.InstanceName}: Настройки", ShowPlguinSettings));
+            subscription.Add(PluginContext.Operations.AddButtonToPluginsMenu($"{StaticData.InstanceName}: Настройки", ShowPluginSettings));
             _subs = subscription;
         }
 
-        public void ShowPlguinSettings((IViewManager viewManager, IReceiptPrinter receiptPrinter) tuple)
+        public void ShowPluginSettings((IViewManager viewManager, IReceiptPrinter receiptPrinter) tuple)
         {
             try
             {
@@ -36,7 +36,7 @@ namespace PluginInstance.Services
                 var chooserParamsValueList = ConfigHandler.ConfigManager.GetAllParameters<IBaseParameter>().Where(x => x.Name.Equals(StaticData.FullLogParamName) || x.Name.Equals(StaticData.MainTerminalParamName)).ToList();
                 foreach (var param in chooserParamsValueList)
                 {
-                    param.SelectionOptions = PluginSettingsHelper.DefalutlChooserForBoolean;
+                    param.SelectionOptions = PluginSettingsHelper.DefaultChooserForBoolean;
                 }
                 // The editor call is expected to block until the window closes, so that the check
                 // on the next line sees the saved changes.

@@ -88,11 +88,11 @@ namespace Get.Front.SamplePlugin.Services.Updaters
 
         private async Task<bool> TryCheckConditions(IExternalServiceClient externalServiceClient)
         {
-            var getJson = await externalServiceClient.GetJson<UpdateRulesInfo>(SettingsHelper.RulesUrl, SettingsHelper.LocalPath + "/rules.json");
-            if (getJson is not null)
+            var rulesInfo = await externalServiceClient.GetJson<UpdateRulesInfo>(SettingsHelper.RulesUrl, SettingsHelper.LocalPath + "/rules.json");
+            if (rulesInfo is not null)
             {
-                _rulesInfo = getJson;
-            };
+                _rulesInfo = rulesInfo;
+            }
 
             if (_rulesInfo is null) return false;
 
@@ -168,10 +168,10 @@ namespace Get.Front.SamplePlugin.Services.Updaters
                 _logger.Info("CheckAndUpdate");
                 using var externalServiceClient = DependencyInjectionHelper.GetScopedService<IExternalServiceClient>();
 
-                var conditionsChecekd = await TryCheckConditions(externalServiceClient);
+                var conditionsChecked = await TryCheckConditions(externalServiceClient);
                 var type = await TryCheckLicense(externalServiceClient);
 
-                if (!conditionsChecekd || type.Equals(LicenseType.Incorrect))
+                if (!conditionsChecked || type.Equals(LicenseType.Incorrect))
                 {
                     _logger.Info("Cannot CheckAndUpdate - cannot get rules or unlicensed");
                     return;
@@ -200,13 +200,13 @@ namespace Get.Front.SamplePlugin.Services.Updaters
                             UseTerminalId = SettingsHelper.UseTerminalId
                         };
 
-                        var succesResult = _consoleHandler.LaunchConsoleAppUpdater<ConsoleAppDataCheckUpdateResponse>(ConsoleAppMethod.CheckAndUpdate, request);
-                        if (succesResult is null) return;
+                        var successResult = _consoleHandler.LaunchConsoleAppUpdater<ConsoleAppDataCheckUpdateResponse>(ConsoleAppMethod.CheckAndUpdate, request);
+                        if (successResult is null) return;
 
-                        _logger.Info($"CheckAndUpdate result '{succesResult.Success}'");
-                        if (succesResult.Success)
+                        _logger.Info($"CheckAndUpdate result '{successResult.Success}'");
+                        if (successResult.Success)
                         {
-                            ProcessCheckUpdatesSuccesResult(succesResult);
+                            ProcessCheckUpdatesSuccessResult(successResult);
                         }
                         break;
 
@@ -222,7 +222,7 @@ namespace Get.Front.SamplePlugin.Services.Updaters
             }
         }
 
-        private void ProcessCheckUpdatesSuccesResult(ConsoleAppDataCheckUpdateResponse result)
+        private void ProcessCheckUpdatesSuccessResult(ConsoleAppDataCheckUpdateResponse result)
         {
             if (result.IsNeedUpdateUpdater)
             {
@@ -297,12 +297,12 @@ namespace Get.Front.SamplePlugin.Services.Updaters
                     RestartAfterUpdate = restartAfterUpdate
                 };
 
-                var successRequest = _consoleHandler.LaunchConsoleAppUpdater<ConsoleAppDataSuccesResponse>(ConsoleAppMethod.UpdateMainPluginFromSettings, request);
-                if (successRequest is null) return;
+                var successResponse = _consoleHandler.LaunchConsoleAppUpdater<ConsoleAppDataSuccesResponse>(ConsoleAppMethod.UpdateMainPluginFromSettings, request);
+                if (successResponse is null) return;
 
                 SettingsHelper.IsNeedUpdateMainPlugin = false;
 
-                _logger.Info($"StartUpdateMainPlugin result '{successRequest.Success}'");
+                _logger.Info($"StartUpdateMainPlugin result '{successResponse.Success}'");
             }
             catch (Exception e)
             {
