@@ -64,7 +64,7 @@ namespace Get.Front.SamplePlugin
                 _updater = DependencyInjectionHelper.GetService<IUpdateService>();
                 // The updater is disposed along with the menu buttons, either on reboot or when
                 // the plugin is disposed.
-                _subscriptions.Add((IDisposable)_updater);
+                _subscriptions.Add(_updater);
 
                 //Starting updating service
                 if (_updater.TryInit().GetAwaiter().GetResult())
@@ -76,7 +76,7 @@ namespace Get.Front.SamplePlugin
                     _pluginInstanceHandler = DependencyInjectionHelper.GetService<IPluginInstanceHandler>();
                     // The handler owns the MEF container and its own menu button, so disposing it
                     // here tears down the loaded add-on too.
-                    _subscriptions.Add((IDisposable)_pluginInstanceHandler);
+                    _subscriptions.Add(_pluginInstanceHandler);
 
                     //Starting plugin instance
                     if (_pluginInstanceHandler.TryStartInstance())

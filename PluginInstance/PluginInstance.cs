@@ -41,8 +41,7 @@ namespace PluginInstance
             DependencyInjectionHelper.Initialize();
             // Resolving the controller here is what creates ButtonsService, whose constructor adds
             // the settings button to the plugins menu. Without this call, no button appears.
-            var bsersvice = DependencyInjectionHelper.GetService<IButtonsController>();
-            _subscriptions.Add(bsersvice);
+            _subscriptions.Add(DependencyInjectionHelper.GetService<IButtonsController>());
             // Set last, so the flag stays false if config or DI setup throws.
             IsInitialized = true;
         }

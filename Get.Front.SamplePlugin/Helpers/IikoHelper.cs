@@ -263,7 +263,7 @@ namespace Get.Front.SamplePlugin.Helpers
 
 				if (_crmId is null)
 				{
-					_logger.Warn($"Cannot get HWID - crm id is null");
+					_logger.Warn("Cannot get HWID - crm id is null");
 					return;
 				}
 
@@ -393,7 +393,7 @@ namespace Get.Front.SamplePlugin.Helpers
 			string html = await TryGetDealerInfo();
 			if (string.IsNullOrWhiteSpace(html))
 			{
-				_logger.Warn($"Cannot set dealer name");
+				_logger.Warn("Cannot set dealer name");
 				return;
 			}
 
@@ -446,7 +446,7 @@ namespace Get.Front.SamplePlugin.Helpers
 				XElement serverUrlElement = xmlDocument.Root.Element("serverUrl");
 				if (serverUrlElement is null)
 				{
-					_logger.Error($"Failed to get server url - element not found.");
+					_logger.Error("Failed to get server url - element not found.");
 					return;
 				}
 

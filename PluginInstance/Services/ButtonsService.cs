@@ -46,8 +46,7 @@ namespace PluginInstance.Services
             catch (Exception ex)
             {
                 PluginContext.Log.Error(ex);
-                // Item1 is the viewManager element of the tuple.
-                tuple.Item1.ShowErrorPopup("Ошибка, при попытке открыть\\отредактировать настройки плагина. Обратитесь в техническую поддержку.");
+                tuple.viewManager.ShowErrorPopup("Ошибка, при попытке открыть\\отредактировать настройки плагина. Обратитесь в техническую поддержку.");
             }
         }
 

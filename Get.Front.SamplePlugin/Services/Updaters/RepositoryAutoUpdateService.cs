@@ -27,7 +27,7 @@ namespace Get.Front.SamplePlugin.Services.Updaters
 
         private static IPluginLogger _logger;
         private readonly IConsoleAppHandler _consoleHandler;
-        private System.Threading.Timer _cafeSessionCloseUpdateTimer;
+        private Timer _cafeSessionCloseUpdateTimer;
         private IDisposable _updateInstancePluginButton;
         private IDisposable _updateMainPluginButton;
         private UpdateRulesInfo _rulesInfo;
@@ -324,8 +324,7 @@ namespace Get.Front.SamplePlugin.Services.Updaters
                         await instance.CheckUpdates();
                         return;
                     case "CafeSessionClosed":
-                        var signal = PluginContext.Operations.IsAllCafeSessionsClosed();
-                        if (!signal) return;
+                        if (!PluginContext.Operations.IsAllCafeSessionsClosed()) return;
                         break;
                     case "InTime":
                         if (!SettingsHelper.UpdateInTime.HasValue ||
